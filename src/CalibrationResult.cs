@@ -1,0 +1,17 @@
+using DryFire;
+
+namespace Calibration;
+
+/// <summary>תוצאת כיול, כולל הרשת.</summary>
+internal readonly record struct CalibrationResult(
+    bool Success,
+    string Message,
+    GridCalibration Grid,
+    double LightP90,
+    int Level,
+    double SimBlack,
+    double Redness,
+    double Fps,
+    int Falses,
+    int Shots,
+    double LaserWeak);
