@@ -14,9 +14,46 @@ sealed class TargetWindow : Window
     private readonly Canvas canvas;
     private readonly Ellipse hitMarker;
     private readonly TextBlock scoreText;
-    private readonly Calibration2 calibration;
+    private readonly ScreenInfo calibration;
     private int shotCount;
     private double scoreSum;
+
+    /// <summary>
+    /// Covers <paramref name="screen"/> from its origin, without decorations, on a dark background.
+    /// </summary>
+    public TargetWindow(ScreenInfo screen)
+    {
+        calibration = screen;
+        Title = "Campo de tiro";
+        SystemDecorations = SystemDecorations.None;
+        WindowStartupLocation = WindowStartupLocation.Manual;
+        Position = new Avalonia.PixelPoint((int)screen.OriginX, (int)screen.OriginY);
+        Width = screen.Width;
+        Height = screen.Height;
+        Background = Brushes.Black;
+        RequestedThemeVariant = Avalonia.Styling.ThemeVariant.Dark;
+
+        canvas = new Canvas();
+        DrawTargetRings();
+        hitMarker = new Ellipse { Width = 16, Height = 16, Fill = Brushes.Red, IsVisible = false };
+        canvas.Children.Add(hitMarker);
+
+        scoreText = new TextBlock { Foreground = Brushes.White, FontSize = 22, Margin = new Avalonia.Thickness(16) };
+        UpdateScore();
+
+        Button closeButton = new Button
+        {
+            Content = "Cerrar",
+            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Right,
+            VerticalAlignment = Avalonia.Layout.VerticalAlignment.Top,
+            Margin = new Avalonia.Thickness(16)
+        };
+        closeButton.Click += OnCloseClicked;
+
+        Content = new Panel { Children = { canvas, scoreText, closeButton } };
+        KeyDown += OnWindowKeyDown;
+        Opened += OnWindowOpened;
+    }
 
     // Three concentric ring guides on each of the five sample spots.
     private void DrawTargetRings()
@@ -59,8 +96,8 @@ sealed class TargetWindow : Window
         Avalonia.Threading.Dispatcher.UIThread
             .Post(() =>
             {
-                Canvas.SetLeft(hitMarker, point.X - calibration.B() - hitMarker.Width / 2);
-                Canvas.SetTop(hitMarker, point.Y - calibration.b() - hitMarker.Height / 2);
+                Canvas.SetLeft(hitMarker, point.X - calibration.OriginX - hitMarker.Width / 2);
+                Canvas.SetTop(hitMarker, point.Y - calibration.OriginY - hitMarker.Height / 2);
                 hitMarker.IsVisible = true;
 
                 // Distance 1 scores 0 and distance 6 or more scores 100; for example 3.5 gives 50.
@@ -96,6 +133,6 @@ sealed class TargetWindow : Window
 
     private void OnWindowOpened(object? sender, System.EventArgs e)
     {
-        NativeWindowHelper.A(this, new nint(1000));
+        MacWindowHelper.SetOverlayLevel(this, new nint(1000));
     }
 }
