@@ -29,7 +29,7 @@ internal static class MacCameraDevices
         // Each camera is a line indented by four spaces that ends in a colon; its details are indented further.
         foreach (string line in profiler.StandardOutput.ReadToEnd().Split('\n'))
         {
-            if (line.StartsWith("    ") && line[4] != ' ' && line.TrimEnd().EndsWith(':'))
+            if (line.StartsWith("    ") && !line.StartsWith("     ") && line.TrimEnd().EndsWith(':'))
             {
                 devices.Add(new CameraDevice(devices.Count, line.Trim().TrimEnd(':')));
             }
