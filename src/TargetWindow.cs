@@ -14,7 +14,7 @@ sealed class TargetWindow : Window
     private readonly Canvas canvas;
     private readonly Ellipse hitMarker;
     private readonly TextBlock scoreText;
-    private readonly ScreenInfo calibration;
+    private readonly ScreenInfo screen;
     private int shotCount;
     private double scoreSum;
 
@@ -23,7 +23,7 @@ sealed class TargetWindow : Window
     /// </summary>
     public TargetWindow(ScreenInfo screen)
     {
-        calibration = screen;
+        this.screen = screen;
         Title = "Campo de tiro";
         SystemDecorations = SystemDecorations.None;
         WindowStartupLocation = WindowStartupLocation.Manual;
@@ -96,8 +96,8 @@ sealed class TargetWindow : Window
         Avalonia.Threading.Dispatcher.UIThread
             .Post(() =>
             {
-                Canvas.SetLeft(hitMarker, point.X - calibration.OriginX - hitMarker.Width / 2);
-                Canvas.SetTop(hitMarker, point.Y - calibration.OriginY - hitMarker.Height / 2);
+                Canvas.SetLeft(hitMarker, point.X - screen.OriginX - hitMarker.Width / 2);
+                Canvas.SetTop(hitMarker, point.Y - screen.OriginY - hitMarker.Height / 2);
                 hitMarker.IsVisible = true;
 
                 // Distance 1 scores 0 and distance 6 or more scores 100; for example 3.5 gives 50.
