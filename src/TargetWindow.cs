@@ -60,15 +60,13 @@ sealed class TargetWindow : Window
     {
         // Spot positions derive from the window's Width and Height when this runs, so later
         // resizing does not move them.
-        double width = base.Width, height = base.Height;
+        double width = Width, height = Height;
 
-        foreach ((double, double) spot in new[]
+        foreach ((double centerX, double centerY) in new[]
         {
             (width * 0.2, height * 0.25), (width * 0.8, height * 0.25), (width * 0.5, height * 0.5), (width * 0.2, height * 0.75), (width * 0.8, height * 0.75)
         })
         {
-            double centerX = spot.Item1, centerY = spot.Item2;
-
             for (int ringIndex = 3; ringIndex >= 1; ringIndex--)
             {
                 double radius = ringIndex * 26;
@@ -123,16 +121,16 @@ sealed class TargetWindow : Window
             : $"Tiros: {shotCount}   ·   último {lastScore ?? 0}/100   ·   promedio {average:0}/100 ({rating})";
     }
 
-    private void OnCloseClicked(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => base.Close();
+    private void OnCloseClicked(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => Close();
 
     private void OnWindowKeyDown(object? sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape)
-            base.Close();
+            Close();
     }
 
     private void OnWindowOpened(object? sender, System.EventArgs e)
     {
-        MacWindowHelper.SetOverlayLevel(this, new nint(1000));
+        MacWindowHelper.SetOverlayLevel(this, MacWindowHelper.DefaultWindowLevel);
     }
 }
