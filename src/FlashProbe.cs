@@ -86,7 +86,7 @@ static class FlashProbe
                     int flashChannel = config.FlashChannel;
                     // An out-of-range FlashChannel falls back to channel 2 (R in BGR order)
                     // instead of throwing.
-                    OpenCvSharp.Mat mask = channels[flashChannel >= 0 && flashChannel <= 2 ? config.FlashChannel : 2]
+                    OpenCvSharp.Mat mask = channels[flashChannel >= 0 && flashChannel <= 2 ? flashChannel : 2]
                         .Threshold(config.FlashJump, 255, OpenCvSharp.ThresholdTypes.Binary);
 
                     try
