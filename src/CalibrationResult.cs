@@ -2,7 +2,7 @@ using DryFire;
 
 namespace Calibration;
 
-/// <summary>תוצאת כיול, כולל הרשת.</summary>
+/// <summary>Resultado de la calibración, incluida la rejilla.</summary>
 internal readonly record struct CalibrationResult(
     bool Success,
     string Message,
